@@ -169,6 +169,7 @@ public class UnitMovement : MonoBehaviour
         
         //make sure the agent updates its position after all
         agentReference.Warp(groundPosition.position);
+        ObtainPathFromGrid(column);
 
         yield return null;
         m_spawnCoroutine = null;
