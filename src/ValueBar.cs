@@ -13,7 +13,7 @@ public class ValueBar : MonoBehaviour
 
     public void DefineValue(float value)
     {
-        m_fill.fillAmount = Mathf.Clamp(value, 0, 1);
+        m_fill.fillAmount = value;
     }
 
     /// <summary>
