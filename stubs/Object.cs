@@ -70,8 +70,6 @@ namespace UnityEngine
 
         public void SetActive(bool value) => m_active = value;
 
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-
         Component AddComponent(Type type)
         {
             Component component = (Component)Activator.CreateInstance(type);
