@@ -96,10 +96,14 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, Texture> m_textures = new Dictionary<string, Texture>();
         public Color color;
 
-        public void SetTexture(string name, Texture value) => m_textures[name] = value;
+        /// <summary>
+        /// Would hand the texture to the renderer; there is none.
+        /// </summary>
+        public void SetTexture(string name, Texture value)
+        {
+        }
     }
 
     public class Mesh : Object
@@ -191,15 +195,15 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
+        /// <summary>
+        /// Centred on the object; rotation is left out of the box's extent.
+        /// </summary>
         internal Bounds WorldBounds()
         {
-            Vector3 scale = transform.lossyScale;
-            Vector3 worldSize = Vector3.Scale(scale, size);
-            return new Bounds(transform.position + transform.rotation * Vector3.Scale(scale, center),
-                new Vector3(Math.Abs(worldSize.x), Math.Abs(worldSize.y), Math.Abs(worldSize.z)));
+            Vector3 worldSize = Vector3.Scale(transform.lossyScale, size);
+            return new Bounds(transform.position, new Vector3(Math.Abs(worldSize.x), Math.Abs(worldSize.y), Math.Abs(worldSize.z)));
         }
     }
 
