@@ -15,6 +15,18 @@ public static class Host
         Engine.quitRequested = false;
         SceneManager.LoadScene(scene);
         Engine.ApplyPendingLoad();
+        RunFirstFrame();
+    }
+
+    /// <summary>
+    /// As in Unity, a newly loaded scene is seen only after its first frame.
+    /// </summary>
+    static void RunFirstFrame()
+    {
+        if (Engine.sceneLoaded && !Engine.quitRequested)
+        {
+            Engine.Step();
+        }
     }
 
     public static void Run(string line)
@@ -53,5 +65,6 @@ public static class Host
         {
             Console.WriteLine("unknown command: " + line);
         }
+        RunFirstFrame();
     }
 }

@@ -196,7 +196,10 @@ public static class Scenes
             ValueBar stamina = Bar(label + " stamina", out Image staminaFill, out RectTransform limit);
             ValueBar points = Bar(label + " points", out Image pointsFill, out _);
             players.Add(new UIManager.PlayerUI { touchDisplay = display, stamina = stamina, points = points, playerNumber = player });
-            show += () => Console.WriteLine($"{label} stamina {Fraction(staminaFill.fillAmount)} limit {Fraction(limit.anchorMin.x)} points {Fraction(pointsFill.fillAmount)}");
+            show += () =>
+            {
+                if (stamina.gameObject.activeSelf && points.gameObject.activeSelf) Console.WriteLine($"{label} stamina {Fraction(staminaFill.fillAmount)} limit {Fraction(limit.anchorMin.x)} points {Fraction(pointsFill.fillAmount)}");
+            };
         }
         Set(ui, "playerUIs", players);
 

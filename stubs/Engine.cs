@@ -26,6 +26,11 @@ namespace UnityEngine
         public static string sceneName;
 
         /// <summary>
+        /// A scene was loaded and its first frame has not run yet.
+        /// </summary>
+        public static bool sceneLoaded;
+
+        /// <summary>
         /// The live objects of the scene, prefabs left out.
         /// </summary>
         public static IEnumerable<GameObject> Objects => s_objects.ToArray();
@@ -58,6 +63,7 @@ namespace UnityEngine
             sceneName = scene.name;
             scene.build();
             Awaken(s_objects.ToArray());
+            sceneLoaded = true;
         }
 
         internal static void Register(GameObject go) => s_objects.Add(go);
@@ -79,6 +85,7 @@ namespace UnityEngine
         public static void Step()
         {
             frame++;
+            sceneLoaded = false;
             foreach (MonoBehaviour behaviour in Behaviours())
             {
                 if (!behaviour.m_started)

@@ -40,9 +40,13 @@ public class MatchTests
     [Fact]
     public void RoundEndShowsTheScoreAndAWaitsForTheLock()
     {
-        Play.Start("Game", "wait 6");
+        string start = Play.Start("Game", "show");
+        Assert.Contains("P1 stamina 0.50 limit 0.50 points 0.00", start);
+        Assert.DoesNotContain("screen:", start);
+        Play.Then("wait 6");
         GeneralManager.Instance.GainPoints(Two, 50);
         string ended = Play.Then("wait 0.0167", "show");
+        Assert.DoesNotContain("stamina", ended);
         Assert.Contains("[audio] play RoundEnd (loop)", ended);
         Assert.Contains("score screen: Round 1 | 0 - 1", ended);
         Assert.False(GridSystemManager.Instance.IsNavMeshReady);
@@ -83,6 +87,7 @@ public class MatchTests
         string final = WinRound(Two);
         Assert.Contains("[audio] play GameEnd (loop)", final);
         Assert.Contains("final screen: PLAYER TWO", final);
+        Assert.DoesNotContain("stamina", final);
 
         Assert.Contains("score screen: Round 1 | 1 - 0", WinRound(One));
         WinRound(One);

@@ -6,7 +6,11 @@ public class MenuTests
     [Fact]
     public void StickMovesTheAnimatedOptionWrappingAndASelectsIt()
     {
-        Assert.Contains("menu: Play Credits [Quit]", Play.Start("MainMenu", "wait 0.1", "up", "wait 0.5", "show"));
+        // The first show comes after the scene's first frame, as a player sees it.
+        string first = Play.Start("MainMenu", "show");
+        Assert.Contains("menu: [Play] Credits Quit", first);
+        Assert.Contains("credits: hidden", first);
+        Assert.Contains("menu: Play Credits [Quit]", Play.Then("wait 0.1", "up", "wait 0.5", "show"));
         Assert.Contains("menu: [Play] Credits Quit", Play.Then("down", "wait 0.5", "show"));
         // A second move inside the 0.3 s repeat delay is ignored.
         Assert.Contains("menu: Play [Credits] Quit", Play.Then("down", "wait 0.1", "down", "show"));
@@ -21,7 +25,9 @@ public class MenuTests
         Play.Then("down", "1a");
         Assert.True(Engine.quitRequested);
 
-        Assert.Contains("scene: Game", Play.Start("MainMenu", "wait 0.1", "1a", "show"));
+        string game = Play.Start("MainMenu", "wait 0.1", "1a", "show");
+        Assert.Contains("scene: Game", game);
+        Assert.Contains("music: Game", game);
     }
 
     [Fact]
