@@ -419,6 +419,7 @@ public class GridSystemCell : MonoBehaviour
             // Sets the field directly so the Healthy case of SetState is skipped.
             m_cellState = CellState.Healthy;
             m_renderer.material.color = m_healthyColor;
+            m_obstacle.enabled = false;
         }
     }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.UI;
 using Xunit;
 
@@ -127,5 +128,9 @@ public class BoardTests
         cells[1, 2].SetAsObstacle();
         finder.DefineRowAndColumn(cells, 0, 3, 0, 3);
         Assert.False(finder.FindPath(new Node.Int2(0, 1), new Node.Int2(2, 1)));
+
+        // A cleared obstacle no longer steers the navigation around its cell.
+        cells[1, 1].RemoveObstacle();
+        Assert.False(cells[1, 1].GetComponent<NavMeshObstacle>().enabled);
     }
 }
