@@ -117,11 +117,11 @@ public class UnitMovement : MonoBehaviour
         else
         {
             Debug.Log("COULD NOT FIND A PATH USING PATHSOLVER!");
+            return;
         }
             
         //Get last two to scale from the seconds from last to the final destination
         var unitScaleForward = board.Cells[1,0].transform.position - board.Cells[0,0].transform.position;
-        // When no path is found Path is empty and this index throws.
         var endingDestination = Path[Path.Count -1] + unitScaleForward;
         Path.Add(endingDestination);
 
@@ -274,9 +274,8 @@ public class UnitMovement : MonoBehaviour
         // NavMesh.
         agentReference.enabled = false;
         float timer = 0;
-        // The turn step is fixed from the first frame's deltaTime, so the turn rate follows that
-        // frame's length.
-        float speedDelta = 45 * Time.deltaTime;
+        // Degrees turned per second; each frame turns by this times its own deltaTime.
+        float speedDelta = 45;
 
         while (timer < 5f)
         {
@@ -284,7 +283,7 @@ public class UnitMovement : MonoBehaviour
             // seconds.
             transform.position += Vector3.forward * agentReference.speed * Time.deltaTime;
             
-            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.identity, speedDelta);
+            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.identity, speedDelta * Time.deltaTime);
 
             timer += Time.deltaTime;
             yield return null;

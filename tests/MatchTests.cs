@@ -38,6 +38,31 @@ public class MatchTests
     }
 
     [Fact]
+    public void AUnitWithNoPathWaitsAtItsStartWithoutAnError()
+    {
+        Play.Start("Game", "wait 5.5");
+        GridSystemManager.Board board = null;
+        GridSystemManager.Instance.GetBoard(One, ref board);
+        foreach (int column in GridSystemManager.Instance.PlayableColumn())
+        {
+            board.Cells[5, column].SetAsObstacle();
+        }
+
+        System.IO.TextWriter console = System.Console.Error;
+        System.IO.StringWriter errors = new System.IO.StringWriter();
+        System.Console.SetError(errors);
+        try
+        {
+            Assert.Matches("P1 units: 0,[2-7]\n", Play.Then("wait 2", "show"));
+        }
+        finally
+        {
+            System.Console.SetError(console);
+        }
+        Assert.Equal("", errors.ToString());
+    }
+
+    [Fact]
     public void RoundEndShowsTheScoreAndAWaitsForTheLock()
     {
         string start = Play.Start("Game", "show");
