@@ -80,7 +80,8 @@ public class NavMeshRuntimeBuilder : MonoBehaviour
                             player2Board.Cells.GetLength(0) * player2Board.Cells.GetLength(1));
 
         //this bounds are made on the statement that we will have just 2 boards at any given time, ever!
-        Bounds navMeshBox = new Bounds(avaregePosition, new Vector3(100f, 100f, 100f));
+        // They are local to the build position, so they are centred on it.
+        Bounds navMeshBox = new Bounds(Vector3.zero, new Vector3(100f, 100f, 100f));
 
         //Now we build the mesh
         meshesData = NavMeshBuilder.BuildNavMeshData(buildSett, sources, navMeshBox, avaregePosition,
