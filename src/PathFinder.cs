@@ -123,9 +123,8 @@ public class Path
         // Copies the node set so extending one path never changes the path it came from.
         m_PathList = new HashSet<Node>(_pathToCopy.m_PathList);
         m_PathList.Add(_nodeToAdd);
-        // WeighThePath already counts the new node, and AStarExpand then calls AddWeight with the
-        // same weight, so each extension adds it twice.
-        m_PathWeight = WeighThePath();
+        // Starts from the copied path's weight; AStarExpand then adds the new node's weight.
+        m_PathWeight = _pathToCopy.Weight;
         m_PathLenght = 0;
     }
 
