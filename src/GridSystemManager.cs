@@ -292,7 +292,7 @@ public class GridSystemManager : MonoBehaviour
 
         for (int i = 0; i < m_rows; i++) {
             for (int j = 0; j < m_columns; j++) {
-                GameObject cell = Instantiate(m_cellPrefab, new Vector3((float) j + displacement, 0.0f, (float) i),
+                GameObject cell = Instantiate(m_cellPrefab, new Vector3(j + displacement, 0.0f, i),
                     Quaternion.identity, transform);
 
                 board.Cells[i, j] = cell.GetComponent<GridSystemCell>();
