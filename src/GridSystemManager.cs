@@ -354,19 +354,18 @@ public class GridSystemManager : MonoBehaviour
         }
 
         //controllo se posso arrivare a destinazione settaggio pathfinder
-        var tmpLockedCell = board.Cells;
         PathFinder pathFinder = new PathFinder();
 
         // When no route exists from row 0 to the last row of a column, the obstacles in that whole
         // column are cleared. The route check is rebuilt for every column.
-        for (int j = 0; j < tmpLockedCell.GetLength(1); j++) {
-            pathFinder.DefineRowAndColumn(tmpLockedCell, 0, tmpLockedCell.GetLength(0), 0,
-                tmpLockedCell.GetLength(1));
+        for (int j = 0; j < board.Cells.GetLength(1); j++) {
+            pathFinder.DefineRowAndColumn(board.Cells, 0, board.Cells.GetLength(0), 0,
+                board.Cells.GetLength(1));
             if (!pathFinder.FindPath(new Node.Int2(0, j),
-                new Node.Int2(tmpLockedCell.GetLength(0) - 1, j))) {
+                new Node.Int2(board.Cells.GetLength(0) - 1, j))) {
                 //aggiorna tutta la coluna
-                for (int i = 0; i < tmpLockedCell.GetLength(0); i++) {
-                    tmpLockedCell[i, j].RemoveObstacle();
+                for (int i = 0; i < board.Cells.GetLength(0); i++) {
+                    board.Cells[i, j].RemoveObstacle();
                 }
             }
         }
@@ -512,7 +511,6 @@ public class GridSystemManager : MonoBehaviour
         GetBoard(player, ref board);
 
         //Collego nuove mie celle
-        var boundDic = board.BoundCell;
         var freeCell = board.DismantledCells.FindAll(x => !x.markedAsFull);
 
         if (freeCell.Count == 0)
@@ -520,8 +518,8 @@ public class GridSystemManager : MonoBehaviour
         
         int count = 0;
         foreach (TouchDisplay.Touch pieceType in Enum.GetValues(typeof(TouchDisplay.Touch))) {
-            if (!boundDic[pieceType]
-                .markedAsFull && boundDic[pieceType].cell == null)
+            if (!board.BoundCell[pieceType]
+                .markedAsFull && board.BoundCell[pieceType].cell == null)
             {
                 board.BoundCell[pieceType].cell = freeCell[count].cell;
                 board.BoundCell[pieceType].cell.SetIcon(pieceType, true);

@@ -95,7 +95,6 @@ public class UnitMovement : MonoBehaviour
         GridSystemManager.Instance.GetBoard(unitOwner, ref board);
         //Opens a new pathfinder meant!
         
-        int columnTarget = assignedColumn;
         List<Vector3> Path = new List<Vector3>();
 
         //First lets create our pathsolver for this unit
@@ -104,7 +103,7 @@ public class UnitMovement : MonoBehaviour
         pathSolver.DefineRowAndColumn(board.Cells, 0, board.Cells.GetLength(0), 0,  board.Cells.GetLength(1));
 
         //after that we wanna get from one spot to another, the whole length of the grid
-        if (pathSolver.FindPath(new Node.Int2(0, columnTarget), new Node.Int2(board.Cells.GetLength(0) - 1, columnTarget)))
+        if (pathSolver.FindPath(new Node.Int2(0, assignedColumn), new Node.Int2(board.Cells.GetLength(0) - 1, assignedColumn)))
         {
             //we now build our path list to one we can use and notify of some rescue operation of errors
             var shortPath = pathSolver.GetShortPath();
