@@ -137,8 +137,8 @@ public class UIManager : MonoBehaviour
         playerUIs[1].points.gameObject.SetActive(false);
     }
 
-    public void DefineStaminaLimit(GeneralManager.PlayerNumber player, float mStatimaPerRepair)
+    public void DefineStaminaLimit(GeneralManager.PlayerNumber player, float value)
     {
-        GetPlayer(player).stamina.DefineLimit(mStatimaPerRepair);
+        GetPlayer(player).stamina.DefineLimit(value);
     }
 }

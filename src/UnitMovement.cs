@@ -95,7 +95,7 @@ public class UnitMovement : MonoBehaviour
         GridSystemManager.Instance.GetBoard(unitOwner, ref board);
         //Opens a new pathfinder meant!
         
-        List<Vector3> Path = new List<Vector3>();
+        List<Vector3> path = new List<Vector3>();
 
         //First lets create our pathsolver for this unit
         pathSolver = new PathFinder();
@@ -110,7 +110,7 @@ public class UnitMovement : MonoBehaviour
             for (int i = 0; i < shortPath.NodeCount; i++)
             {
                 var newNode = shortPath.GetNode(i);
-                Path.Add(board.Cells[newNode.Position.row, newNode.Position.column].transform.position);
+                path.Add(board.Cells[newNode.Position.row, newNode.Position.column].transform.position);
             }
         }
         else
@@ -121,10 +121,10 @@ public class UnitMovement : MonoBehaviour
             
         //Get last two to scale from the seconds from last to the final destination
         var unitScaleForward = board.Cells[1,0].transform.position - board.Cells[0,0].transform.position;
-        var endingDestination = Path[Path.Count -1] + unitScaleForward;
-        Path.Add(endingDestination);
+        var endingDestination = path[path.Count -1] + unitScaleForward;
+        path.Add(endingDestination);
 
-        pathFromGrid = Path;
+        pathFromGrid = path;
     }
 
     public void StartSpawnAndPathfindingCoroutine()
